@@ -73,7 +73,8 @@ namespace Virtual_Piano_CMD
 
         /// <summary>
         /// A device name stands on an unindented line of devices.txt and each of its lines on an
-        /// indented line below it; blank lines are skipped. The dictionary keeps the file's order.
+        /// indented line below it; blank lines are skipped. Entries are only ever added, never removed,
+        /// so the dictionary lists the devices in the file's order.
         /// </summary>
         private static Dictionary<string, List<string>> ReadDevices()
         {
