@@ -13,6 +13,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -357,20 +358,28 @@ namespace Virtual_Piano
         }
 
         /// <summary>
-        /// Starts the helper with the given arguments, waits for it to exit, then returns each line
-        /// of its standard output. No output gives an empty list, and standard error is not read.
+        /// Starts the helper with the given arguments and returns each line of its standard output.
+        /// No output gives an empty list. Standard error is read in the background and discarded,
+        /// and both are read to their end before waiting, so a helper that writes more than a pipe
+        /// holds is never blocked. The pipes and the process are closed once it has exited.
         /// </summary>
         private List<string> Execute(string command)
         {
             Process process = new Process();
             InitiateMP3StreamProcess(process, command);
-            process.WaitForExit();
+            Task<string> errors = process.StandardError.ReadToEndAsync();
             List<string> output = new List<string>();
             string line;
             while ((line = process.StandardOutput.ReadLine()) != null)
             {
                 output.Add(line);
             }
+            errors.Wait();
+            process.WaitForExit();
+            process.StandardInput.Close();
+            process.StandardOutput.Close();
+            process.StandardError.Close();
+            process.Close();
             return output;
         }
 
