@@ -33,7 +33,7 @@ namespace Virtual_Piano
         private Process RecordingProc;
         /// <summary>
         /// tt, mm and hh hold the seconds, minutes and hours shown in lblTime; btnRecord_Click
-        /// resets all three and dispatcherTimer2_Tick advances them.
+        /// resets all three and recordingTimer_Tick advances them.
         /// </summary>
         private int mm = 0;
         private int tt = 0;
@@ -47,7 +47,7 @@ namespace Virtual_Piano
         /// One-second recording clock; it is configured in the constructor but runs only between
         /// Record and Stop.
         /// </summary>
-        private DispatcherTimer dispatcherTimer2 = new DispatcherTimer();
+        private DispatcherTimer recordingTimer = new DispatcherTimer();
 
         /// <summary>
         /// InitializeComponent must run before PopulateDevices, because PopulateDevices fills the
@@ -60,9 +60,9 @@ namespace Virtual_Piano
             InitializeComponent();
             PopulateDevices();
             DispatcherTimer normalStateTimer = new DispatcherTimer();
-            dispatcherTimer2.Tick += dispatcherTimer2_Tick;
-            dispatcherTimer2.Interval = new TimeSpan(0, 0, 1);
-            normalStateTimer.Tick += dispatcherTimer_Tick;
+            recordingTimer.Tick += recordingTimer_Tick;
+            recordingTimer.Interval = new TimeSpan(0, 0, 1);
+            normalStateTimer.Tick += normalStateTimer_Tick;
             normalStateTimer.Interval = new TimeSpan(0, 0, 1);
             normalStateTimer.Start();
             // Stop starts disabled, so OnStopRecording cannot run before RecordingProc has been
@@ -74,7 +74,7 @@ namespace Virtual_Piano
         /// Fires every second, so a key shown as pressed by PressKey keeps that look for at most
         /// about one second.
         /// </summary>
-        private void dispatcherTimer_Tick(object sender, EventArgs e)
+        private void normalStateTimer_Tick(object sender, EventArgs e)
         {
             NormalState();
         }
@@ -466,7 +466,7 @@ namespace Virtual_Piano
                 // exist at a time.
                 btnRecord.IsEnabled = false;
                 btnStop.IsEnabled = true;
-                dispatcherTimer2.Start();
+                recordingTimer.Start();
             }
         }
 
@@ -478,7 +478,7 @@ namespace Virtual_Piano
         {
             try
             {
-                dispatcherTimer2.Stop();
+                recordingTimer.Stop();
                 btnRecord.IsEnabled = true;
                 btnStop.IsEnabled = false;
                 RecordingProc.Kill();
@@ -511,7 +511,7 @@ namespace Virtual_Piano
         /// The label shows the count before it is incremented, so the first tick shows 00 : 00 :
         /// 00.
         /// </summary>
-        private void dispatcherTimer2_Tick(object sender, EventArgs e)
+        private void recordingTimer_Tick(object sender, EventArgs e)
         {
             Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
