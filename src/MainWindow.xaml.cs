@@ -32,11 +32,11 @@ namespace Virtual_Piano
         /// </summary>
         private Process RecordingProc;
         /// <summary>
-        /// tt, mm and hh hold the seconds, minutes and hours shown in lblTime; btnRecord_Click
+        /// ss, mm and hh hold the seconds, minutes and hours shown in lblTime; btnRecord_Click
         /// resets all three and recordingTimer_Tick advances them.
         /// </summary>
         private int mm = 0;
-        private int tt = 0;
+        private int ss = 0;
         private int hh = 0;
         /// <summary>
         /// Device name to its input lines, filled once by PopulateDevices and read by PopulateLines
@@ -438,7 +438,7 @@ namespace Virtual_Piano
         private void btnRecord_Click(object sender, RoutedEventArgs e)
         {
             lblTime.Text = "00 : 00 : 00";
-            tt = 0;
+            ss = 0;
             mm = 0;
             hh = 0;
             // Checking only the line is enough to ensure a device was chosen, because Lines is
@@ -515,14 +515,14 @@ namespace Virtual_Piano
         {
             Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
-                lblTime.Text = string.Format("{0:00} : {1:00} : {2:00}", hh, mm, tt);
-                tt++;
-                // Seconds roll over at 60. For example, after 60 ticks tt is 60, so mm becomes 1
-                // and tt returns to 0. The next check then moves 60 minutes into hh.
-                if (tt % 60 == 0)
+                lblTime.Text = string.Format("{0:00} : {1:00} : {2:00}", hh, mm, ss);
+                ss++;
+                // Seconds roll over at 60. For example, after 60 ticks ss is 60, so mm becomes 1
+                // and ss returns to 0. The next check then moves 60 minutes into hh.
+                if (ss % 60 == 0)
                 {
                     mm++;
-                    tt = 0;
+                    ss = 0;
                 }
                 if (mm % 60 == 0 & mm != 0)
                 {
