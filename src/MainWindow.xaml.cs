@@ -455,11 +455,9 @@ namespace Virtual_Piano
             {
                 // The -v, -br and -sr values are fixed here and are not taken from the UI. Device
                 // and line names are escaped because they are placed inside quotes.
-                string arguments = string.Format("-device=\"{0}\" -line=\"{1}\" -v={2} -br={3} -sr=32000",
+                string arguments = string.Format("-device=\"{0}\" -line=\"{1}\" -v=15 -br=256 -sr=32000",
                     EscapeArgument(Devices.SelectedItem.ToString()),
-                    EscapeArgument(Lines.SelectedItem.ToString()),
-                    15,
-                    256);
+                    EscapeArgument(Lines.SelectedItem.ToString()));
                 RecordingProc = new Process();
                 InitiateMP3StreamProcess(RecordingProc, arguments);
                 // Record and Stop swap their enabled states, so only one recording process can
