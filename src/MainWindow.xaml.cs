@@ -522,7 +522,7 @@ namespace Virtual_Piano
                     mm++;
                     ss = 0;
                 }
-                if (mm % 60 == 0 & mm != 0)
+                if (mm % 60 == 0 && mm != 0)
                 {
                     hh++;
                     mm = 0;
